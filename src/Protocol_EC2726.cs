@@ -202,9 +202,9 @@ namespace EC2726
             Global.SPort2726.ClearPort();
 
             // The fourth byte of each of the three replies is one ID byte, the third reply being
-            // the most significant. Each is printed in hex with no padding, so a byte below 0x10
-            // gives one digit and shifts the others: 0x12, 0x05, 0x34 give "34512", not 0x340512.
-            string tempString = string.Format("{2:x}{1:x}{0:x}", firstIDData[3], secondIDData[3], thirdIDData[3]);
+            // the most significant. Each is printed as two hex digits: 0x12, 0x05, 0x34 give
+            // "340512".
+            string tempString = string.Format("{2:x2}{1:x2}{0:x2}", firstIDData[3], secondIDData[3], thirdIDData[3]);
             int tempInt = Convert.ToInt32(tempString, 16);
             return tempInt;
         }
@@ -400,8 +400,8 @@ namespace EC2726
             return timeLCD;
         }
         /// <summary>
-        /// Eight journal records start at 0xA0, nine bytes apart: second, minute, hour, day, month,
-        /// year, then three skipped bytes. The high address byte is always 0x04.
+        /// Eight journal records start at 0xA0, eight bytes apart: second, minute, hour, day, month,
+        /// year, then two skipped bytes. The high address byte is always 0x04.
         /// </summary>
         public static string[] DoGetJObrashenia()
         {
@@ -456,17 +456,23 @@ namespace EC2726
                 receivedBytes = Global.SPort2726.ReadFromPort(5);
                 sYearBegin = Global.MakeCorrectYear(receivedBytes[3], test111);
                 currentIndexJournal = Convert.ToByte(currentIndexJournal + 3);
-                // Unlike DoGetJOnOff there is no check for an empty record, so an unwritten month
-                // of 0 or 255 makes DateTime throw.
-                DateTime dtt = new DateTime(
-                        int.Parse(sYearBegin),
-                        int.Parse(sMonthBegin),
-                        int.Parse(sDayBegin),
-                        int.Parse(sHourBegin),
-                        int.Parse(sMinBegin),
-                        int.Parse(sSecBegin)
-                    );
-                NotEnabledJournal[i] = dtt.ToLongTimeString() + "     " + dtt.ToLongDateString();
+                // A month of 0 or 255 marks an unwritten record, shown as a blank as in DoGetJOnOff.
+                if ((int.Parse(sMonthBegin) != 0) && (int.Parse(sMonthBegin) != 255))
+                {
+                    DateTime dtt = new DateTime(
+                            int.Parse(sYearBegin),
+                            int.Parse(sMonthBegin),
+                            int.Parse(sDayBegin),
+                            int.Parse(sHourBegin),
+                            int.Parse(sMinBegin),
+                            int.Parse(sSecBegin)
+                        );
+                    NotEnabledJournal[i] = dtt.ToLongTimeString() + "     " + dtt.ToLongDateString();
+                }
+                else
+                {
+                    NotEnabledJournal[i] = " ";
+                }
             }
             Global.SPort2726.WriteToPort(Command.closeEC2726);//Закрытие соединения
             Global.SPort2726.ReadFromPort(2);
@@ -475,8 +481,7 @@ namespace EC2726
         }
         /// <summary>
         /// Five totals, index 0 to 4. Reply bytes 2..5 form a little-endian value printed byte by
-        /// byte in hex with no zero padding, so a middle byte of 0x05 prints as "5" and shortens
-        /// the figure.
+        /// byte as two hex digits, most significant first.
         /// </summary>
         public static string[] DoGetTotalEnerg()
         {
@@ -499,11 +504,11 @@ namespace EC2726
                 tempCommand[2] = (byte)(tempCommand[0] ^ tempCommand[1]);
                 Global.SPort2726.WriteToPort(MultiConverting.ByteToHex(tempCommand));
                 receivedBytes = Global.SPort2726.ReadFromPort(7);
-                totalenerg[i] = string.Format("{0}{1}{2}{3}",
-                                                Convert.ToString(receivedBytes[5], 16),
-                                                Convert.ToString(receivedBytes[4], 16),
-                                                Convert.ToString(receivedBytes[3], 16),
-                                                Convert.ToString(receivedBytes[2], 16));
+                totalenerg[i] = string.Format("{0:x2}{1:x2}{2:x2}{3:x2}",
+                                                receivedBytes[5],
+                                                receivedBytes[4],
+                                                receivedBytes[3],
+                                                receivedBytes[2]);
             }
             Global.SPort2726.WriteToPort(Command.closeEC2726);//Закрытие соединения
             Global.SPort2726.ReadFromPort(2);
@@ -526,7 +531,7 @@ namespace EC2726
             }
             byte currentIndexJournal;
             // Power-on and power-off records use separate areas, 0x60 and 0x20, both with high
-            // byte 0x04 and the same nine-byte layout as the access journal.
+            // byte 0x04 and the same eight-byte layout as the access journal.
             if (isOn == true)
             {
                 currentIndexJournal = 0x60;
