@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System;
 using System.IO;
+using System.Text;
 
 namespace EC2726
 {
@@ -378,9 +379,39 @@ namespace EC2726
 			if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
 			{
 				string path = this.saveFileDialog1.FileName;
-				this.richTextBox1.SaveFile(path, this.GetFileType(path));
+				// Mono's SaveFile writes every format as ASCII, so the file is written here: plain
+				// text in the system encoding, rich text with Mono's broken escapes mended.
+				if (this.GetFileType(path) == RichTextBoxStreamType.PlainText)
+				{
+					File.WriteAllText(path, this.richTextBox1.Text, Encoding.Default);
+				}
+				else
+				{
+					File.WriteAllText(path, MendRtfEscapes(this.richTextBox1.Rtf, this.richTextBox1.Text), Encoding.ASCII);
+				}
 				this.richTextBox1.Modified = false;
 			}
+		}
+
+		/// <summary>
+		/// Mono writes a character above 0xFF into RTF as \' and its whole hex code, which no reader
+		/// takes back. Each such escape, found in the order of the text's characters, becomes \uN?.
+		/// RTF from other writers has no such escape and stays as it is.
+		/// </summary>
+		private static string MendRtfEscapes(string rtf, string text)
+		{
+			int pos = 0;
+			foreach (char c in text)
+			{
+				string escape = "\\'" + ((int)c).ToString("X");
+				int found = (c > 0xFF) ? rtf.IndexOf(escape, pos, StringComparison.Ordinal) : -1;
+				if (found >= 0)
+				{
+					rtf = rtf.Remove(found, escape.Length).Insert(found, "\\u" + (short)c + "?");
+					pos = found;
+				}
+			}
+			return rtf;
 		}
 
 		private RichTextBoxStreamType GetFileType(string path)
