@@ -161,6 +161,7 @@ namespace EC2726.Tests
     sealed class Line : IDisposable
     {
         public readonly string ProgramEnd;
+        private readonly string dir;
         public readonly Meter2726 Meter = new Meter2726();
         private readonly StringWriter printed = new StringWriter();
         private readonly Process socat;
@@ -168,7 +169,7 @@ namespace EC2726.Tests
 
         public Line(bool withMeter = true)
         {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             ProgramEnd = Path.Combine(dir, "port");
             string meterEnd = Path.Combine(dir, "meter");
@@ -196,6 +197,7 @@ namespace EC2726.Tests
             socat.WaitForExit();
             if (meterPort != null)
                 meterPort.Close();
+            Directory.Delete(dir, true);
         }
     }
 }
