@@ -49,7 +49,7 @@ namespace EC2726.Tests
             {
                 try { test(); }
                 catch (Exception e) { failure = e; }
-                foreach (Form f in Application.OpenForms.Cast())
+                foreach (Form f in Application.OpenForms.Snapshot())
                     f.Close();
                 done.Set();
             });
@@ -58,7 +58,7 @@ namespace EC2726.Tests
                 throw new Exception(failure.Message, failure);
         }
 
-        static Form[] Cast(this FormCollection forms)
+        static Form[] Snapshot(this FormCollection forms)
         {
             Form[] all = new Form[forms.Count];
             for (int i = 0; i < all.Length; i++)
@@ -105,7 +105,7 @@ namespace EC2726.Tests
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms.Cast())
+                foreach (Form f in Application.OpenForms.Snapshot())
                     if ((f.Name == name || f.GetType().Name == name) && f.Visible)
                     {
                         timer.Stop();
