@@ -68,10 +68,13 @@ namespace EC2726.Tests
 
         public static T Get<T>(object owner, string field)
         {
-            Type type = owner.GetType();
-            while (type.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null)
-                type = type.BaseType;
-            return (T)type.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+            // A base class's private field is found only on that class, so the search walks up.
+            for (Type type = owner.GetType(); ; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (info != null)
+                    return (T)info.GetValue(owner);
+            }
         }
 
         public static void Set(object owner, string field, object value)
