@@ -72,7 +72,8 @@ namespace EC2726
             // bytes 2, 3, 4 (overall 9, 10, 11) are second, minute and hour; printing in hex gives
             // the decimal digits.
             int ttt = Convert.ToInt32(tempDt[4]);
-            // An unset year of 255 becomes year 0, which makes the DateTime below throw.
+            // An unset year of 255 becomes year 0; the clock is then given as DateTime.MinValue and the
+            // rest is read as usual.
             if (ttt == 255)
             {
                 year = "0";
@@ -89,11 +90,18 @@ namespace EC2726
             Global.currentYearFromCounter = Convert.ToInt32(year);
             string day = Convert.ToString(tempDt[2], 16);
             string month = Convert.ToString(tempDt[3], 16);
-            Global.currentMonthFromCounter = Convert.ToInt32(month);
             string second = Convert.ToString(tempDt[9], 16);
             string min = Convert.ToString(tempDt[10], 16);
             string hour = Convert.ToString(tempDt[11], 16);
-            Dt = new DateTime(int.Parse(year),int.Parse(month),int.Parse(day),int.Parse(hour),int.Parse(min),int.Parse(second));
+            if (ttt != 255)
+            {
+                Global.currentMonthFromCounter = Convert.ToInt32(month);
+                Dt = new DateTime(int.Parse(year),int.Parse(month),int.Parse(day),int.Parse(hour),int.Parse(min),int.Parse(second));
+            }
+            else
+            {
+                Dt = DateTime.MinValue;
+            }
             Id = Protocol_EC2726.DoGetID();
             worker.ReportProgress(12);
             Tc = Protocol_EC2726.DoGetTimeCorrect();

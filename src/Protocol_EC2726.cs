@@ -681,6 +681,7 @@ namespace EC2726
             tempCommand[0] = 0x72;
             int currentPosition = 0x0580;
             byte[] receivedMonthData = new byte[6];
+            int tries = 0;
             for (int i = 0; i < 16; i++)
             {
                 progress = progress + 1;
@@ -694,13 +695,18 @@ namespace EC2726
                         tempCommand[3] = (byte)(tempCommand[0] ^ tempCommand[1] ^ tempCommand[2]);
                         Global.SPort2726.WriteToPort(MultiConverting.ByteToHex(tempCommand));
                         receivedBytes = Global.SPort2726.ReadFromPort(5);
-                        // A reply not echoing 0x72 is asked again for the same address, with no
-                        // retry limit, so a silent or faulty line keeps this loop running.
+                        // A reply not echoing 0x72 is asked again for the same address, three
+                        // tries in all as in CorrectOpen; then the read ends as a link error.
                         if (receivedBytes[0] != 0x72)
                         { 
+                            if (++tries == 3)
+                            {
+                                throw new TimeoutException();
+                            }
                             k--; 
                             continue;  
                         }
+                        tries = 0;
                         receivedMonthData[k] = receivedBytes[3];
                         currentPosition = currentPosition + 1;
                     }

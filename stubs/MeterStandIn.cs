@@ -19,6 +19,8 @@ namespace EC2726.Stubs
         public uint[] Totals = new uint[5];
         public byte Rom = 0x23;
         public byte Mode;
+        // An unset clock (a meter whose clock was lost) answers FF for every clock byte.
+        public bool ClockUnset;
         public TextWriter Log = Console.Out;
         private DateTime clock = DateTime.Now;
         private Stopwatch sinceSet = Stopwatch.StartNew();
@@ -36,7 +38,7 @@ namespace EC2726.Stubs
         public DateTime Clock
         {
             get { return clock + sinceSet.Elapsed; }
-            set { clock = value; sinceSet.Restart(); }
+            set { clock = value; sinceSet.Restart(); ClockUnset = false; }
         }
 
         /// <summary>
@@ -82,7 +84,7 @@ namespace EC2726.Stubs
         /// <summary>
         /// The reply to one frame, or null where the meter keeps silent.
         /// </summary>
-        public byte[] Answer(byte[] f)
+        public virtual byte[] Answer(byte[] f)
         {
             byte xor = 0;
             for (int i = 0; i + 1 < f.Length; i++)
@@ -151,6 +153,10 @@ namespace EC2726.Stubs
         private byte[] ClockFrame(byte type)
         {
             DateTime t = Clock;
+            if (ClockUnset)
+            {
+                return WithXor(0x74, type, 0xFF, 0xFF, 0xFF, 0x00);
+            }
             if (type == 0x01)
             {
                 return WithXor(0x74, type, ToBcd(t.Day), ToBcd(t.Month), ToBcd(t.Year % 100), 0x00);

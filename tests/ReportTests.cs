@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using EC2726.Stubs;
 using Xunit;
 
 namespace EC2726.Tests
@@ -77,6 +78,42 @@ namespace EC2726.Tests
                 Assert.Contains("Тариф 1: 5000\n", text);
                 Assert.DoesNotContain("Праздничные даты", text);
             }
+        }
+
+        [Fact]
+        public void UnsetClockLeavesTheRestOfTheReport()
+        {
+            using (Line line = new Line())
+            {
+                line.Meter.ClockUnset = true;
+                Put(line, 0x0000, 0x34, 0x05, 0x12, 0x25);
+                Assert.Contains("Заводской номер: " + 0x120534 + "\n", Read(line, "GetDataLite"));
+            }
+        }
+
+        /// <summary>A meter whose replies from the monthly energy area come back garbled.</summary>
+        class GarbledMonths : Meter2726
+        {
+            public override byte[] Answer(byte[] f)
+            {
+                byte[] reply = base.Answer(f);
+                if (f[0] == 0x72 && (f[1] | f[2] << 8) >= 0x0580)
+                    reply[0] = 0x00;
+                return reply;
+            }
+        }
+
+        [Fact]
+        public void GarbledMonthsEndInLinkErrorInsteadOfHanging()
+        {
+            using (Line line = new Line(meter: new GarbledMonths()))
+                Ui.Run(() =>
+                {
+                    frmMain main = Ui.ShowMain();
+                    Ui.Connect(main, line.ProgramEnd);
+                    Assert.Equal("", Ui.Report(main, "GetData"));
+                    Assert.Equal("Ошибка связи со счетчиком!", main.lblStatus.Text);
+                });
         }
 
         [Fact]

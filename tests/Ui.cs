@@ -165,13 +165,14 @@ namespace EC2726.Tests
     {
         public readonly string ProgramEnd;
         private readonly string dir;
-        public readonly Meter2726 Meter = new Meter2726();
+        public readonly Meter2726 Meter;
         private readonly StringWriter printed = new StringWriter();
         private readonly Process socat;
         private readonly SerialPort meterPort;
 
-        public Line(bool withMeter = true)
+        public Line(bool withMeter = true, Meter2726 meter = null)
         {
+            Meter = meter ?? new Meter2726();
             dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             ProgramEnd = Path.Combine(dir, "port");
