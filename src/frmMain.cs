@@ -359,10 +359,10 @@ namespace EC2726
 		private void открытьToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			this.openFileDialog1.Filter = "RTF (*.rtf)|*.rtf|TXT (*.txt)|*.txt";
-			this.openFileDialog1.InitialDirectory = Application.ExecutablePath;
-			this.richTextBox1.Clear();
+			this.openFileDialog1.InitialDirectory = Application.StartupPath;
 			if (this.openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
+				this.richTextBox1.Clear();
 				string path = this.openFileDialog1.FileName;
 				this.richTextBox1.LoadFile(path, this.GetFileType(path));
 				this.saveFileDialog1.FileName = path;

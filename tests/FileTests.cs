@@ -44,6 +44,21 @@ namespace EC2726.Tests
         }
 
         [Fact]
+        public void CancelledOpenKeepsTheReport()
+        {
+            Ui.Run(() =>
+            {
+                frmMain main = Ui.ShowMain();
+                RichTextBox box = Ui.Get<RichTextBox>(main, "richTextBox1");
+                box.Text = "Тариф 1: 5000";
+                FileDialog files = Ui.Get<FileDialog>(main, "openFileDialog1");
+                Ui.WhenShown("DialogForm", f => Ui.Get<Button>(files, "cancelButton").PerformClick());
+                Ui.Click(main, "открытьToolStripMenuItem");
+                Assert.Equal("Тариф 1: 5000", box.Text);
+            });
+        }
+
+        [Fact]
         public void PrintingSplitsByLinesSkipsToTheRangeAndStartsOverAfterwards()
         {
             Ui.Run(() =>
