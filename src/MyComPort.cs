@@ -38,14 +38,15 @@ namespace EC2726
 
         public void InitPort()
         {
-            // Each call builds a new port at 4800 baud, 8 data bits, one stop bit, no parity.
-            comPort = new SerialPort();
-            evnt = new SerialDataReceivedEventHandler(comPort_DataReceived);
-
-            if (comPort.IsOpen)
+            // Each call closes the port it had and builds a new one at 4800 baud, 8 data bits,
+            // one stop bit, no parity, with no receive handler attached yet.
+            if (comPort != null && comPort.IsOpen)
             {
                 comPort.Close();
             }
+            comPort = new SerialPort();
+            evnt = new SerialDataReceivedEventHandler(comPort_DataReceived);
+            oldState = 2;
 
             // Загрузка настроек порта
             comPort.PortName = Global.PortName;
