@@ -72,8 +72,8 @@ namespace EC2726
             // bytes 2, 3, 4 (overall 9, 10, 11) are second, minute and hour; printing in hex gives
             // the decimal digits.
             int ttt = Convert.ToInt32(tempDt[4]);
-            // An unset year of 255 becomes year 0; the clock is then given as DateTime.MinValue and the
-            // rest is read as usual.
+            // An unset year of 255 becomes year 0; the clock is then given as DateTime.MinValue
+            // and the rest is read as usual.
             if (ttt == 255)
             {
                 year = "0";
