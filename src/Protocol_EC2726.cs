@@ -519,15 +519,15 @@ namespace EC2726
         {
             byte[] receivedBytes = new byte[5];
             byte[] tempCommand = new byte[4];
-            string[] ОnOffJournal = new string[8];
+            string[] OnOffJournal = new string[8];
             bool isOpen = CorrectOpen();
             if (isOpen == false)
             {
                 for (int i = 0; i < 8; i++)
                 {
-                    ОnOffJournal[i] = "Некорректные данные. Проверьте линию связи!";
+                    OnOffJournal[i] = "Некорректные данные. Проверьте линию связи!";
                 }
-                return ОnOffJournal;
+                return OnOffJournal;
             }
             byte currentIndexJournal;
             // Power-on and power-off records use separate areas, 0x60 and 0x20, both with high
@@ -588,17 +588,17 @@ namespace EC2726
                             int.Parse(sMinEnd),
                             int.Parse(sSecEnd)
                         );
-                    ОnOffJournal[i] = dt.ToLongTimeString() + "     " + dt.ToLongDateString();
+                    OnOffJournal[i] = dt.ToLongTimeString() + "     " + dt.ToLongDateString();
                 }
                 else
                 {
-                    ОnOffJournal[i] = " ";
+                    OnOffJournal[i] = " ";
                 }                
             }
             Global.SPort2726.WriteToPort(Command.closeEC2726);//Закрытие соединения
             Global.SPort2726.ReadFromPort(2);
             Global.SPort2726.ClearPort();
-            return ОnOffJournal;
+            return OnOffJournal;
         }
         /// <summary>
         /// 32 entries of two bytes, day then month, from address 0x03E0; both address bytes are
