@@ -71,14 +71,14 @@ namespace EC2726
             // Clock bytes are BCD: date reply bytes 2, 3, 4 are day, month and year, time reply
             // bytes 2, 3, 4 (overall 9, 10, 11) are second, minute and hour; printing in hex gives
             // the decimal digits.
-            int ttt = Convert.ToInt32(tempDt[4]);
+            int yearByte = Convert.ToInt32(tempDt[4]);
             // An unset year of 255 becomes year 0; the clock is then given as DateTime.MinValue
             // and the rest is read as usual.
-            if (ttt == 255)
+            if (yearByte == 255)
             {
                 year = "0";
             }
-            else if (ttt <= 9)
+            else if (yearByte <= 9)
             {
                 year = "200" + Convert.ToString(tempDt[4], 16);
             }
@@ -93,7 +93,7 @@ namespace EC2726
             string second = Convert.ToString(tempDt[9], 16);
             string min = Convert.ToString(tempDt[10], 16);
             string hour = Convert.ToString(tempDt[11], 16);
-            if (ttt != 255)
+            if (yearByte != 255)
             {
                 Global.currentMonthFromCounter = Convert.ToInt32(month);
                 Dt = new DateTime(int.Parse(year),int.Parse(month),int.Parse(day),int.Parse(hour),int.Parse(min),int.Parse(second));

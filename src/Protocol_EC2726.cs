@@ -287,7 +287,7 @@ namespace EC2726
         /// </summary>
         public static string[] DoGetStateLCD()
         {
-            byte[][] tempStrKeyWord = new byte[32][];
+            byte[][] receivedLCD = new byte[32][];
             string[] stateLCD = new string[32];
             bool isOpen = CorrectOpen();
             if(isOpen == false)
@@ -309,9 +309,9 @@ namespace EC2726
                 tempCommand[2] = 0x00;
                 tempCommand[3] = (byte)(tempCommand[0] ^ tempCommand[1] ^ tempCommand[2]);
                 Global.SPort2726.WriteToPort(MultiConverting.ByteToHex(tempCommand));
-                tempStrKeyWord[i] = Global.SPort2726.ReadFromPort(5);
+                receivedLCD[i] = Global.SPort2726.ReadFromPort(5);
                 numLCD = (byte)(numLCD + 2);
-                switch (tempStrKeyWord[i][3])
+                switch (receivedLCD[i][3])
                 {
                     case 0x09:
                         stateLCD[i] = "Время";
@@ -367,7 +367,7 @@ namespace EC2726
         }
         public static string[] DoGetTimeLCD()
         {
-            byte[][] tempStrKeyWord = new byte[32][];
+            byte[][] receivedLCD = new byte[32][];
             string[] timeLCD = new string[32];
             bool isOpen = CorrectOpen();
             if (isOpen == false)
@@ -390,9 +390,9 @@ namespace EC2726
                 tempCommand[3] = (byte)(tempCommand[0] ^ tempCommand[1] ^ tempCommand[2]);
                 Global.SPort2726.WriteToPort(MultiConverting.ByteToHex(tempCommand));
 
-                tempStrKeyWord[i] = Global.SPort2726.ReadFromPort(5);
+                receivedLCD[i] = Global.SPort2726.ReadFromPort(5);
                 numLCD = (byte)(numLCD + 2);
-                timeLCD[i] = Convert.ToString((tempStrKeyWord[i][3]), 10);
+                timeLCD[i] = Convert.ToString((receivedLCD[i][3]), 10);
             }
             Global.SPort2726.WriteToPort(Command.closeEC2726);//Закрытие соединения
             Global.SPort2726.ReadFromPort(2);
@@ -407,15 +407,15 @@ namespace EC2726
         {
             byte[] receivedBytes = new byte[5];
             byte[] tempCommand = new byte[4];
-            string[] NotEnabledJournal = new string[8];
+            string[] ConnectJournal = new string[8];
             bool isOpen = CorrectOpen();
             if (isOpen == false)
             {
                 for (int i = 0; i < 8; i++)
                 {
-                    NotEnabledJournal[i] = "Некорректные данные. Проверьте линию связи!";
+                    ConnectJournal[i] = "Некорректные данные. Проверьте линию связи!";
                 }
-                return NotEnabledJournal;
+                return ConnectJournal;
             }
             byte currentIndexJournal = 0xa0;
             for (int i = 0; i < 8; i++)
@@ -448,13 +448,13 @@ namespace EC2726
                 Global.SPort2726.WriteToPort(MultiConverting.ByteToHex(tempCommand));
                 receivedBytes = Global.SPort2726.ReadFromPort(5);
                 // The month byte is kept so the year can be placed in the right decade.
-                byte test111 = receivedBytes[3];
+                byte monthByte = receivedBytes[3];
                 sMonthBegin = Convert.ToString((receivedBytes[3]), 10);
                 tempCommand[1] = currentIndexJournal = (byte)(currentIndexJournal + 1);
                 tempCommand[3] = (byte)(tempCommand[0] ^ tempCommand[1] ^ tempCommand[2]);
                 Global.SPort2726.WriteToPort(MultiConverting.ByteToHex(tempCommand));
                 receivedBytes = Global.SPort2726.ReadFromPort(5);
-                sYearBegin = Global.MakeCorrectYear(receivedBytes[3], test111);
+                sYearBegin = Global.MakeCorrectYear(receivedBytes[3], monthByte);
                 currentIndexJournal = Convert.ToByte(currentIndexJournal + 3);
                 // A month of 0 or 255 marks an unwritten record, shown as a blank as in DoGetJOnOff.
                 if ((int.Parse(sMonthBegin) != 0) && (int.Parse(sMonthBegin) != 255))
@@ -467,17 +467,17 @@ namespace EC2726
                             int.Parse(sMinBegin),
                             int.Parse(sSecBegin)
                         );
-                    NotEnabledJournal[i] = dtt.ToLongTimeString() + "     " + dtt.ToLongDateString();
+                    ConnectJournal[i] = dtt.ToLongTimeString() + "     " + dtt.ToLongDateString();
                 }
                 else
                 {
-                    NotEnabledJournal[i] = " ";
+                    ConnectJournal[i] = " ";
                 }
             }
             Global.SPort2726.WriteToPort(Command.closeEC2726);//Закрытие соединения
             Global.SPort2726.ReadFromPort(2);
             Global.SPort2726.ClearPort();
-            return NotEnabledJournal;
+            return ConnectJournal;
         }
         /// <summary>
         /// Five totals, index 0 to 4. Reply bytes 2..5 form a little-endian value printed byte by
@@ -568,13 +568,13 @@ namespace EC2726
                 tempCommand[3] = (byte)(tempCommand[0] ^ tempCommand[1] ^ tempCommand[2]);
                 Global.SPort2726.WriteToPort(MultiConverting.ByteToHex(tempCommand));
                 receivedBytes = Global.SPort2726.ReadFromPort(5);
-                byte test222 = receivedBytes[3];
+                byte monthByte = receivedBytes[3];
                 string sMonthEnd = Convert.ToString((receivedBytes[3]), 10);
                 tempCommand[1] = currentIndexJournal = (byte)(currentIndexJournal + 1);
                 tempCommand[3] = (byte)(tempCommand[0] ^ tempCommand[1] ^ tempCommand[2]);
                 Global.SPort2726.WriteToPort(MultiConverting.ByteToHex(tempCommand));
                 receivedBytes = Global.SPort2726.ReadFromPort(5);
-                string sYearEnd = Global.MakeCorrectYear(receivedBytes[3], test222);
+                string sYearEnd = Global.MakeCorrectYear(receivedBytes[3], monthByte);
                 currentIndexJournal = Convert.ToByte(currentIndexJournal + 3);
                 // A month of 0 or 255 marks an unwritten record, shown as a blank so DateTime is
                 // never given month zero.
@@ -665,7 +665,7 @@ namespace EC2726
             worker.ReportProgress(progress);
             byte[] receivedBytes = new byte[5]; 
             byte[] tempCommand = new byte[4];
-            string[] PogEnerSumSum = new string[5];
+            string[] TariffEnergy = new string[5];
             string[] EnergyLastMonth = new string[16];
             string sMonth = "255";
             string sYear = "255";
@@ -718,7 +718,7 @@ namespace EC2726
                                     Convert.ToInt32(receivedMonthData[0]);
                     // The stored value is in thousandths, so 12345 shows as 12.345 in the current
                     // culture's format.
-                    PogEnerSumSum[j] = ((float)tempEnerg / 1000).ToString();
+                    TariffEnergy[j] = ((float)tempEnerg / 1000).ToString();
                     currentPosition = currentPosition+2;
                 }
                 // Month and year come from the last block read, the tariff 4 block, and stand for
@@ -733,11 +733,11 @@ namespace EC2726
                     try
                     {
                         EnergyLastMonth[i] = Global.masMonth1[Convert.ToInt32(sMonth) - 1] + " " + sYear +
-                                             "\n Сумма: " + PogEnerSumSum[0] +
-                                             "\n Тариф 1: " + PogEnerSumSum[1] +
-                                             "\n Тариф 2: " + PogEnerSumSum[2] +
-                                             "\n Тариф 3: " + PogEnerSumSum[3] +
-                                             "\n Тариф 4: " + PogEnerSumSum[4];
+                                             "\n Сумма: " + TariffEnergy[0] +
+                                             "\n Тариф 1: " + TariffEnergy[1] +
+                                             "\n Тариф 2: " + TariffEnergy[2] +
+                                             "\n Тариф 3: " + TariffEnergy[3] +
+                                             "\n Тариф 4: " + TariffEnergy[4];
                     }
                     catch
                     {

@@ -121,8 +121,8 @@ namespace EC2726
 			RectangleF rectColumn = RectangleF.Inflate(rectBounds, 0f, -2f * fHeight);
 			// Lines per page. The height is cut to whole lines so no partial line is drawn: a
 			// 705-unit area with 14-unit lines gives 50 lines and a height of 700.
-			int yColumnOffset = (int)Math.Floor((double)(rectColumn.Height / fHeight));
-			rectColumn.Height = (float)yColumnOffset * fHeight;
+			int linesPerPage = (int)Math.Floor((double)(rectColumn.Height / fHeight));
+			rectColumn.Height = (float)linesPerPage * fHeight;
 			if (this.richTextBox1.WordWrap)
 			{
 				strfmt.Trimming = StringTrimming.Word;
@@ -138,17 +138,17 @@ namespace EC2726
 			// until StartPage is reached or the text runs out.
 			while (this.PageNumber < this.StartPage && this.stringPrintText.Length > 0)
 			{
-				int xColumn;
+				int charsSkipped;
 				if (this.richTextBox1.WordWrap)
 				{
-					int yColumn;
-					grfx.MeasureString(this.stringPrintText, fnt, rectColumn.Size, strfmt, out xColumn, out yColumn);
+					int linesSkipped;
+					grfx.MeasureString(this.stringPrintText, fnt, rectColumn.Size, strfmt, out charsSkipped, out linesSkipped);
 				}
 				else
 				{
-					xColumn = this.SymbolsInLines(this.stringPrintText, yColumnOffset);
+					charsSkipped = this.SymbolsInLines(this.stringPrintText, linesPerPage);
 				}
-				this.stringPrintText = this.stringPrintText.Substring(xColumn);
+				this.stringPrintText = this.stringPrintText.Substring(charsSkipped);
 				this.PageNumber++;
 			}
 			// A range that starts past the end of the text cancels the job instead of printing a
@@ -167,7 +167,7 @@ namespace EC2726
 			}
 			else
 			{
-				charsOnPage = this.SymbolsInLines(this.stringPrintText, yColumnOffset);
+				charsOnPage = this.SymbolsInLines(this.stringPrintText, linesPerPage);
 			}
 			this.stringPrintText = this.stringPrintText.Substring(charsOnPage);
 			strfmt = new StringFormat();
