@@ -3,7 +3,6 @@ using System.IO.Ports;
 using System.Threading;
 using System.Windows.Forms;
 using System.Drawing;
-using EC2726;
 
 namespace EC2726
 {
@@ -50,8 +49,8 @@ namespace EC2726
 
             // Загрузка настроек порта
             comPort.PortName = Global.PortName;
-            comPort.BaudRate = Convert.ToInt32(4800);
-            comPort.DataBits = Convert.ToInt32(8);
+            comPort.BaudRate = 4800;
+            comPort.DataBits = 8;
             comPort.StopBits = StopBits.One;
             comPort.Parity = Parity.None;
 
@@ -190,13 +189,6 @@ namespace EC2726
 
         private void si_DataReceived(byte[] data)
         {
-            //ищем форму 'терминал'
-            for (int i = 0; i < Application.OpenForms.Count; i++)
-                if (Application.OpenForms[i].Name == "frmTerminal")
-                {
-                    frmTerminal MyForm = Application.OpenForms[i] as frmTerminal;
-                    break;
-                }
             DisplayComPortData("<<--  " + MultiConverting.ByteToHex(data) + "\n", Color.Violet);
         }
     }

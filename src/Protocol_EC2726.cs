@@ -224,11 +224,10 @@ namespace EC2726
 
             // Bit 0x20 of the reply byte marks a positive correction, kept as its low five bits
             // (0x25 gives 5). Without the bit the whole byte is negated (0x05 gives -5).
-            string tempString = string.Format("{0:x}", timeCorrectData[3]);
-            int tempInt = Convert.ToInt32(tempString, 16);
+            int tempInt = timeCorrectData[3];
             if ((tempInt & 0x20) != 0)
             {
-                tempInt = tempInt & (int)0x1f;
+                tempInt = tempInt & 0x1f;
             }
             else
             {
@@ -278,7 +277,7 @@ namespace EC2726
             // and 0x12 give 0x1234.
             UInt16 Id1 = Convert.ToUInt16(ConfigIDData1[3]);
             UInt16 Id2 = Convert.ToUInt16(ConfigIDData2[3]);
-            resConfId = (int)((Id2 << 8) | Id1);            
+            resConfId = (Id2 << 8) | Id1;            
             return resConfId;
         }
         /// <summary>

@@ -113,16 +113,15 @@ namespace EC2726
 			}
 			else
 			{
-				Rectangle marginBounds = e.MarginBounds;
-				rectBounds = new RectangleF((float)marginBounds.Left - ((float)e.PageBounds.Width - grfx.VisibleClipBounds.Width) / 2f, (float)e.MarginBounds.Top - ((float)e.PageBounds.Height - grfx.VisibleClipBounds.Height) / 2f, (float)e.MarginBounds.Width, (float)e.MarginBounds.Height);
+				rectBounds = new RectangleF(e.MarginBounds.Left - (e.PageBounds.Width - grfx.VisibleClipBounds.Width) / 2f, e.MarginBounds.Top - (e.PageBounds.Height - grfx.VisibleClipBounds.Height) / 2f, e.MarginBounds.Width, e.MarginBounds.Height);
 			}
 			// Shrinks the text area by two line heights at top and bottom only. The page caption
 			// drawn later in the top strip of rectBounds then does not overlap the text.
 			RectangleF rectColumn = RectangleF.Inflate(rectBounds, 0f, -2f * fHeight);
 			// Lines per page. The height is cut to whole lines so no partial line is drawn: a
 			// 705-unit area with 14-unit lines gives 50 lines and a height of 700.
-			int linesPerPage = (int)Math.Floor((double)(rectColumn.Height / fHeight));
-			rectColumn.Height = (float)linesPerPage * fHeight;
+			int linesPerPage = (int)Math.Floor(rectColumn.Height / fHeight);
+			rectColumn.Height = linesPerPage * fHeight;
 			if (this.richTextBox1.WordWrap)
 			{
 				strfmt.Trimming = StringTrimming.Word;
@@ -540,7 +539,7 @@ namespace EC2726
 			this.richTextBox1.SelectionFont = font4;
 			this.richTextBox1.SelectionColor = Color.DarkBlue;
 			// The ROM version is shown with one decimal place: 23 is shown as 2.3.
-			this.richTextBox1.AppendText(((float)this.cfg.FlashID / 10.0).ToString() + Environment.NewLine);
+			this.richTextBox1.AppendText((this.cfg.FlashID / 10.0).ToString() + Environment.NewLine);
 			this.richTextBox1.SelectionFont = font3;
 			this.richTextBox1.AppendText("Коэффициент коррекции таймера: ");
 			this.richTextBox1.SelectionFont = font4;
