@@ -224,7 +224,7 @@ namespace EC2726
 			this.timersStripMenuItem.Enabled = state;
 		}
 
-		private void Form1_Load(object sender, EventArgs e)
+		private void frmMain_Load(object sender, EventArgs e)
 		{
 			// At start only the link settings item is enabled. The order is settings, then open,
 			// then close.
@@ -333,7 +333,7 @@ namespace EC2726
 		/// Both report buttons share this handler. The button name picks the worker argument: 1 for
 		/// the full report, 0 for the short one.
 		/// </summary>
-		private void button1_Click(object sender, EventArgs e)
+		private void GetData_Click(object sender, EventArgs e)
 		{
 			Button tmp = sender as Button;
 			if (Global.SPort2726 != null)
@@ -912,7 +912,7 @@ namespace EC2726
 			this.GetData.TabIndex = 6;
 			this.GetData.Text = "Считать полный отчет";
 			this.GetData.UseVisualStyleBackColor = false;
-			this.GetData.Click += this.button1_Click;
+			this.GetData.Click += this.GetData_Click;
 			this.openFileDialog1.FileName = "openFileDialog1";
 			this.richTextBox1.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
 			this.richTextBox1.BackColor = Color.LightGray;
@@ -951,7 +951,7 @@ namespace EC2726
 			this.GetDataLite.TabIndex = 6;
 			this.GetDataLite.Text = "Считать краткий отчет";
 			this.GetDataLite.UseVisualStyleBackColor = false;
-			this.GetDataLite.Click += this.button1_Click;
+			this.GetDataLite.Click += this.GetData_Click;
 			base.AutoScaleDimensions = new SizeF(6f, 13f);
 			base.AutoScaleMode = AutoScaleMode.Font;
 			this.BackColor = Color.DarkKhaki;
@@ -968,7 +968,7 @@ namespace EC2726
 			base.SizeGripStyle = SizeGripStyle.Hide;
 			base.StartPosition = FormStartPosition.CenterScreen;
 			this.Text = "Интерфейсная программа для счетчика ЕС2726";
-			base.Load += this.Form1_Load;
+			base.Load += this.frmMain_Load;
 			this.menuStrip1.ResumeLayout(false);
 			this.menuStrip1.PerformLayout();
 			base.ResumeLayout(false);
